@@ -1,0 +1,8 @@
+using System.DirectoryServices.AccountManagement;
+
+namespace AppV_SelfService {
+    public class LogonData {
+        public int SessionId;
+        public ComputerPrincipal CurrentMachineWindowsIdentity;
+    }
+}
