@@ -6,7 +6,7 @@ using System.Management.Automation.Runspaces;
 
 namespace AppV_SelfServe.Lists
 {
-    class List_ClientConnGroups
+    public class List_ClientConnGroups
     {
 
        public List<AppV_SelfServe.Classes.ClientConnGroup> ccgList = new List<AppV_SelfServe.Classes.ClientConnGroup>();
@@ -34,7 +34,7 @@ namespace AppV_SelfServe.Lists
 
                 MainWindow.DumpToEventlog(8,  "Begin Client ConnGroup Collection");
 
-                Runspace runspace = RunspaceFactory.CreateRunspace(RunspaceConfiguration.Create());
+                Runspace runspace = RunspaceFactory.CreateRunspace();
                 runspace.Open();
                 MainWindow.DumpToEventlog(9,  "Runspace open");
                 Pipeline pipeline = runspace.CreatePipeline();
