@@ -1,3 +1,6 @@
+using AppV_SelfServe.Classes;
+using AppV_SelfServe.Lists;
+
 namespace AppV_SelfService {
     public class UserStructures {
         //This structure will keep track of a list of AD_OU_AppItems

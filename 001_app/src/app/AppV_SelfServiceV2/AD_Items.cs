@@ -3,6 +3,8 @@ using System.DirectoryServices;
 using System.DirectoryServices.AccountManagement;
 using System.Linq;
 using System.Security.Principal;
+using AppV_SelfServe.AD;
+using AppV_SelfServe.Classes;
 
 //
 //  AD_Items - a fast and loose way to enumerate AD OU objects

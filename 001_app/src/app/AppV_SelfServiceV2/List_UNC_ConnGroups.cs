@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Xml;
+using AppV_SelfServe;
 
 //  Lets us read connection groups in a UNC.  A lot easier than packages
 //
