@@ -432,7 +432,7 @@ namespace AppV_SelfServe
 
             foreach (Classes.PkgFamily pFamily in M_PkgsSortedByName.PkgFamiles)
             {
-                if (pFamily.IconImageSource != null)
+                if (pFamily.IconImageSource != null && pFamily.PkgName.Equals(dspItem.DisplayName))
                 {
                     dspItem.IconImageSource = pFamily.IconImageSource;
                 }
@@ -2990,13 +2990,15 @@ namespace AppV_SelfServe
         {
             try
             {
-                int index = CurrentPackages.SelectedIndex;
-                Classes.PkgItemUNC uncItem = FindNewest_UncItemByName(M_fCurrentPackages[index].DisplayName);
+                ListView theList = ((sender as MenuItem).Parent as ContextMenu).PlacementTarget as ListView;
+                ObservableCollection<Classes.PkgFamilyDisplayItem> theItems = (theList == UnauthorizedPackages) ? M_fUnauthorizedPackages : M_fCurrentPackages;
+                int index = theList.SelectedIndex;
+                Classes.PkgItemUNC uncItem = FindNewest_UncItemByName(theItems[index].DisplayName);
 
                 if (uncItem != null)
                 {
 
-                    List<Classes.ClientConnGroup> ccgs = GetCGsforPkg(M_fCurrentPackages[index].PackageID, M_fCurrentPackages[index].PackageVersionId, AsGlobal);
+                    List<Classes.ClientConnGroup> ccgs = GetCGsforPkg(theItems[index].PackageID, theItems[index].PackageVersionId, AsGlobal);
                     foreach (Classes.ClientConnGroup ccg in ccgs)
                     {
                         DumpToEventlog(3, "Request to disable dependent connection group " + ccg.DisplayName + " VersionId=" + ccg.VersionId);
@@ -3004,8 +3006,8 @@ namespace AppV_SelfServe
                     }
 
 
-                    DumpToEventlog(3, "Request to remove package (version)" + M_fCurrentPackages[index].DisplayName + ": " + uncItem.PkgInternal_IDGuid + " " + uncItem.PkgInternal_VersionIDGuid);
-                    RemovePackage(uncItem.PkgInternal_IDGuid, uncItem.PkgInternal_VersionIDGuid, AsGlobal);
+                    DumpToEventlog(3, "Request to remove package (version)" + theItems[index].DisplayName + ": " + theItems[index].PackageID + " " + theItems[index].PackageVersionId);
+                    RemovePackage(theItems[index].PackageID, theItems[index].PackageVersionId, AsGlobal);
                     RunAPass();
                 }
                 else
@@ -3034,13 +3036,15 @@ namespace AppV_SelfServe
             try
             {
 
-            int index = CurrentPackages.SelectedIndex;
-            Classes.PkgItemUNC uncItem = FindNewest_UncItemByName(M_fCurrentPackages[index].DisplayName);
+            ListView theList = ((sender as MenuItem).Parent as ContextMenu).PlacementTarget as ListView;
+            ObservableCollection<Classes.PkgFamilyDisplayItem> theItems = (theList == UnauthorizedPackages) ? M_fUnauthorizedPackages : M_fCurrentPackages;
+            int index = theList.SelectedIndex;
+            Classes.PkgItemUNC uncItem = FindNewest_UncItemByName(theItems[index].DisplayName);
 
             if (uncItem != null)
             {
 
-                    List<Classes.ClientConnGroup> ccgs = GetCGsforPkg(M_fCurrentPackages[index].PackageID, M_fCurrentPackages[index].PackageVersionId, AsGlobal);
+                    List<Classes.ClientConnGroup> ccgs = GetCGsforPkg(theItems[index].PackageID, theItems[index].PackageVersionId, AsGlobal);
                     foreach (Classes.ClientConnGroup ccg in ccgs)
                     {
                         DumpToEventlog(3, "Request to disable dependent connection group " + ccg.DisplayName + " VersionId=" + ccg.VersionId);
@@ -3050,8 +3054,8 @@ namespace AppV_SelfServe
 
 
 
-                DumpToEventlog(3, "Request to remove package (version)" + M_fCurrentPackages[index].DisplayName + ": " + uncItem.PkgInternal_IDGuid + " " + uncItem.PkgInternal_VersionIDGuid);
-                    UnpublishPackage(uncItem.PkgInternal_IDGuid, uncItem.PkgInternal_VersionIDGuid, AsGlobal);
+                DumpToEventlog(3, "Request to remove package (version)" + theItems[index].DisplayName + ": " + theItems[index].PackageID + " " + theItems[index].PackageVersionId);
+                    UnpublishPackage(theItems[index].PackageID, theItems[index].PackageVersionId, AsGlobal);
                     RunAPass();
             }
             else

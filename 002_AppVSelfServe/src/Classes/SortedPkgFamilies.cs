@@ -182,6 +182,7 @@ namespace AppV_SelfServe.Classes
                         fitem1.cItem = cItem;
                         fitem1.isAtClient = true;
                         fitem1.isPublishedGlobally = cItem.IsPublishedGlobally;
+                        fitem1.isPublishedToThisUser = cItem.IsPublishedToUser;
                         fitem1.isPublishedGloballyOrToThisUser = cItem.IsPublishedGlobally || cItem.IsPublishedToUser;
                         if (pFamily.PkgId == null) // Is this a client item that was never in the unc cache?
                         {
