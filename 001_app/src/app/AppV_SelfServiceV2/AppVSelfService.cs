@@ -35,7 +35,7 @@ namespace AppV_SelfService
         }
 
         //event log stuff
-        static public void InitializeEventLogs()
+        static private void InitializeEventLogs()
         {
             try
             {
