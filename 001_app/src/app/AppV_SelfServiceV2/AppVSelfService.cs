@@ -37,26 +37,20 @@ namespace AppV_SelfService
         //event log stuff
         static private void InitializeEventLogs()
         {
-            try
+            if (EventLogCreationState == false)
             {
-                if (EventLogCreationState == false)
+                try
                 {
-                    try
+                    if (!EventLog.SourceExists(eSource))
                     {
-                        if (!EventLog.SourceExists(eSource))
-                        {
-                            EventLog.CreateEventSource(new EventSourceCreationData(eSource, eLog));
-                        }
+                        EventLog.CreateEventSource(new EventSourceCreationData(eSource, eLog));
                     }
-                    catch
-                    {
-                        // this is not a complete fail because the EventLog may already be created
-                    }
-                    EventLogCreationState = true;
                 }
-            }
-            catch
-            {
+                catch
+                {
+                    // this is not a complete fail because the EventLog may already be created
+                }
+                EventLogCreationState = true;
             }
         }
 
