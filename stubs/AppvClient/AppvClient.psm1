@@ -2,6 +2,7 @@
 # It has the cmdlets and parameters that AppV Self Service calls. Add reads the real .appv (AppXManifest.xml) or .appg file;
 # the client's state (its packages and connection groups) lives in the JSON file named by $env:APPV_CLIENT_STATE.
 # Configuration files are not copied into a catalog: a package keeps the paths it was added and published with.
+# A switch is taken as given when it is named: the callers' Parameters.Add("Global") binds a script function's switch as $null.
 
 if (-not ('AppvClientStub.AppvClientPackage' -as [type])) {
     Add-Type -TypeDefinition @'
@@ -121,7 +122,7 @@ function Publish-AppvClientPackage {
     process {
         $state = Read-State
         $p = Find-StatePackage $state $Package.PackageId $Package.VersionId
-        if ($Global) { $p.IsPublishedGlobally = $true } else { $p.IsPublishedToUser = $true }
+        if ($PSBoundParameters.ContainsKey('Global')) { $p.IsPublishedGlobally = $true } else { $p.IsPublishedToUser = $true }
         if ($DynamicUserConfigurationPath) { $p.UserConfigurationPath = $DynamicUserConfigurationPath }
         Save-State $state
         $p
@@ -132,7 +133,7 @@ function UnPublish-AppvClientPackage {
     param([Parameter(Mandatory)][string]$PackageId, [Parameter(Mandatory)][string]$VersionId, [switch]$Global)
     $state = Read-State
     $p = Find-StatePackage $state $PackageId $VersionId
-    if ($Global) { $p.IsPublishedGlobally = $false } else { $p.IsPublishedToUser = $false }
+    if ($PSBoundParameters.ContainsKey('Global')) { $p.IsPublishedGlobally = $false } else { $p.IsPublishedToUser = $false }
     Save-State $state
     $p
 }
@@ -184,12 +185,12 @@ function Set-GroupEnabled([string]$GroupId, [string]$VersionId, [bool]$Global, [
 
 function Enable-AppvClientConnectionGroup {
     param([Parameter(Mandatory, ValueFromPipeline)]$ConnectionGroup, [switch]$Global)
-    process { Set-GroupEnabled $ConnectionGroup.GroupId $ConnectionGroup.VersionId $Global $true }
+    process { Set-GroupEnabled $ConnectionGroup.GroupId $ConnectionGroup.VersionId ($PSBoundParameters.ContainsKey('Global')) $true }
 }
 
 function Disable-AppvClientConnectionGroup {
     param([Parameter(Mandatory)][string]$GroupId, [Parameter(Mandatory)][string]$GroupVersionId, [switch]$Global)
-    Set-GroupEnabled $GroupId $GroupVersionId $Global $false
+    Set-GroupEnabled $GroupId $GroupVersionId ($PSBoundParameters.ContainsKey('Global')) $false
 }
 
 Export-ModuleMember -Function Get-AppvClientPackage, Add-AppvClientPackage, Publish-AppvClientPackage, UnPublish-AppvClientPackage, Remove-AppvClientPackage, Get-AppvClientConnectionGroup, Add-AppvClientConnectionGroup, Enable-AppvClientConnectionGroup, Disable-AppvClientConnectionGroup
