@@ -53,6 +53,20 @@ namespace AppV_SelfService.Tests
         }
 
         [Fact]
+        public void AnUnreachableWebStore_FailsBothCollections()
+        {
+            string url = "http://127.0.0.1:" + StoreFiles.FreePort();
+
+            List_UNC_Packages store = new List_UNC_Packages(1, url, 1);
+            List_UNC_ConnGroups groups = new List_UNC_ConnGroups(1, url, 1);
+
+            Assert.False(store.GetWebCollection(1, 1));
+            Assert.Empty(store.pList);
+            Assert.False(groups.GetWebCollection(1, 1));
+            Assert.Empty(groups.pList);
+        }
+
+        [Fact]
         public void WebStoreConnectionGroup_IsReadWithItsOptionalPackages()
         {
             string root = StoreFiles.NewFolder();

@@ -101,9 +101,9 @@ namespace AppV_SelfService
 
                         AppVSelfService.DumpToEventLog((int)AppVSelfService.LogLevels.fun_with_fentavel, AppVSelfService.PrintSessionId(SessionId) + " check against machine");
 
-                        SubscriberPrincipalContext = new PrincipalContext(ContextType.Domain, adu.CurrentDomainName);
+                        PrincipalContext MachinePrincipalContext = new PrincipalContext(ContextType.Domain, adu.CurrentDomainName);
 
-                        if (CurrentMachineWindowsIdentity.IsMemberOf(SubscriberPrincipalContext, IdentityType.Name, theName.ToString()))
+                        if (CurrentMachineWindowsIdentity.IsMemberOf(MachinePrincipalContext, IdentityType.Name, theName.ToString()))
                         {
                             AppVSelfService.DumpToEventLog((int)AppVSelfService.LogLevels.fun_with_fentavel, AppVSelfService.PrintSessionId(SessionId) + " Direct match on machine");
                             MachineAccess = true;

@@ -56,7 +56,7 @@ namespace AppV_SelfService
                 // this is the regular expression we apply on the HTML pages looking for folders.   when single quotes it comes up backwards for some reason
                 string RegExpAppG = @"<A HREF=\""\S+.AppG\"">(?<name>\S+)</A>";
 
-                ProcessHtmlGroup(SessionId, _Path, RegExpAppG);
+                bRetVal = ProcessHtmlGroup(SessionId, _Path, RegExpAppG);
 
             }
             catch (Exception e)
@@ -67,8 +67,10 @@ namespace AppV_SelfService
 
             return bRetVal;
         }
-        public void ProcessHtmlGroup(int SessionId, string url, string RegExpAppG)
+        public bool ProcessHtmlGroup(int SessionId, string url, string RegExpAppG)
         {
+            bool bRetVal = true;
+
             try
             {
                 HttpWebRequest rCloudRequest = (HttpWebRequest)HttpWebRequest.Create(url);
@@ -118,8 +120,11 @@ namespace AppV_SelfService
             }
             catch (Exception e)
             {
-                string theMessage = "XX = " + e.Message;
+                AppVSelfService.DumpToEventLog((int)AppVSelfService.LogLevels.StateDumps, AppVSelfService.PrintSessionId(SessionId) + " GetCollection failure on URL " + url + ": " + e.Message);
+                bRetVal = false;
             }
+
+            return bRetVal;
         }
 
         // flat file system read, simple approach.  

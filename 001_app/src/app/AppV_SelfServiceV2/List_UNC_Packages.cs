@@ -72,7 +72,7 @@ namespace AppV_SelfService
                 string RegExpAppV = @"<A HREF=\""\S+.appv\"">(?<name>\S+)</A>";
                 string RegExpXml = @"<A HREF=\""\S+.xml\"">(?<name>\S+)</A>";
 
-                ProcessHtmlGroup(SessionId, _Path, RegExExpDir, RegExpAppV, RegExpXml);
+                bRetVal = ProcessHtmlGroup(SessionId, _Path, RegExExpDir, RegExpAppV, RegExpXml);
 
             }
             catch (Exception e)
@@ -83,8 +83,10 @@ namespace AppV_SelfService
 
             return bRetVal;
         }
-        public void ProcessHtmlGroup(int SessionId, string url, string RegExExpDir, string RegExpAppV, string RegExpXml)
+        public bool ProcessHtmlGroup(int SessionId, string url, string RegExExpDir, string RegExpAppV, string RegExpXml)
         {
+            bool bRetVal = true;
+
             try
             {
                 HttpWebRequest rCloudRequest = (HttpWebRequest)HttpWebRequest.Create(url);
@@ -184,7 +186,10 @@ namespace AppV_SelfService
                                 {
                                     System.Text.RegularExpressions.Group g1 = m1.Groups["name"];
                                     string newurl = url + "/" + g1.ToString();
-                                    ProcessHtmlGroup(SessionId, newurl, RegExExpDir, RegExpAppV, RegExpXml);
+                                    if (!ProcessHtmlGroup(SessionId, newurl, RegExExpDir, RegExpAppV, RegExpXml))
+                                    {
+                                        bRetVal = false;
+                                    }
                                 }
                             }
                         }
@@ -194,8 +199,11 @@ namespace AppV_SelfService
             }
             catch (Exception e)
             {
-                string theMessage = "XX = " + e.Message;
+                AppVSelfService.DumpToEventLog((int)AppVSelfService.LogLevels.StateDumps, AppVSelfService.PrintSessionId(SessionId) + " GetCollection failure on URL " + url + ": " + e.Message);
+                bRetVal = false;
             }
+
+            return bRetVal;
         }
 
         // flat file system read, simple approach.  
