@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Management.Automation;
+using System.Management.Automation.Runspaces;
 using Xunit;
 
 namespace AppV_SelfService.Tests
@@ -33,8 +34,10 @@ namespace AppV_SelfService.Tests
                 Assert.False(ps.HadErrors);
             }
 
+            int openBefore = OpenRunspaces();
             List_Client_Pkgs client = new List_Client_Pkgs(1);
 
+            Assert.Equal(openBefore, OpenRunspaces());
             Assert.Equal("2 Packages returned.", client.TheResult);
             PkgItem g = client.pList.Single(p => p.Name == "Gamma");
             Assert.Equal("3.1.0.7", g.Version);
@@ -52,6 +55,15 @@ namespace AppV_SelfService.Tests
             Assert.Equal(" G", d.PubState);
             Assert.Equal("", d.Cached_DeploymentCfgFileName);
             Assert.Equal("", d.Cached_UserCfgFileName_User);
+        }
+
+        // the process's runspaces that are still open (the one counting them among them)
+        static int OpenRunspaces()
+        {
+            using (PowerShell ps = PowerShell.Create())
+            {
+                return ps.AddCommand("Get-Runspace").Invoke().Count(r => ((Runspace)r.BaseObject).RunspaceStateInfo.State == RunspaceState.Opened);
+            }
         }
 
         [Fact]

@@ -123,7 +123,7 @@ namespace AppV_SelfServe
                 if (M_Configuration.R_AutoApply)
                 {
                   
-                    Runspace rspace = RunspaceFactory.CreateRunspace();
+                    using Runspace rspace = RunspaceFactory.CreateRunspace();
                     rspace.Open();
 
                     Pipeline pipeline = rspace.CreatePipeline();
@@ -238,7 +238,7 @@ namespace AppV_SelfServe
                 if (M_Configuration.R_AutoApply)
                 {
 
-                    Runspace rspace = RunspaceFactory.CreateRunspace();
+                    using Runspace rspace = RunspaceFactory.CreateRunspace();
                     rspace.Open();
 
                     Pipeline pipeline = rspace.CreatePipeline();
@@ -1930,7 +1930,7 @@ namespace AppV_SelfServe
                 if (M_Configuration.R_AutoApply)
                 {
 
-                    Runspace rspace = RunspaceFactory.CreateRunspace();
+                    using Runspace rspace = RunspaceFactory.CreateRunspace();
                     rspace.Open();
 
                     Pipeline pipeline = rspace.CreatePipeline();
@@ -2050,7 +2050,7 @@ namespace AppV_SelfServe
                 if (M_Configuration.R_AutoApply)
                 {
 
-                    Runspace rspace = RunspaceFactory.CreateRunspace();
+                    using Runspace rspace = RunspaceFactory.CreateRunspace();
                     rspace.Open();
 
                     Pipeline pipeline = rspace.CreatePipeline();
@@ -2146,7 +2146,7 @@ namespace AppV_SelfServe
                 if (M_Configuration.R_AutoApply)
                 {
 
-                    Runspace rspace = RunspaceFactory.CreateRunspace();
+                    using Runspace rspace = RunspaceFactory.CreateRunspace();
                     rspace.Open();
 
                     Pipeline pipeline = rspace.CreatePipeline();

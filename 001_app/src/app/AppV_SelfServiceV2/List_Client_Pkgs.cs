@@ -40,7 +40,7 @@ namespace AppV_SelfService
             try
             {
                 AppVSelfService.DumpToEventLog((int)AppVSelfService.LogLevels.ComplexDebugging, AppVSelfService.PrintSessionId(SessionId) + " Begin Client Collection");
-                Runspace space = System.Management.Automation.Runspaces.RunspaceFactory.CreateRunspace();
+                using Runspace space = System.Management.Automation.Runspaces.RunspaceFactory.CreateRunspace();
                 space.Open();
 
                 System.Management.Automation.Runspaces.Pipeline pipeline1 = space.CreatePipeline();

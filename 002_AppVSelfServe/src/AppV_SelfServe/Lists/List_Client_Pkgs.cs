@@ -26,7 +26,7 @@ namespace AppV_SelfServe.Lists
 			try
 			{
 				MainWindow.DumpToEventlog(8, "Begin Client Collection");
-				Runspace runspace = RunspaceFactory.CreateRunspace();
+				using Runspace runspace = RunspaceFactory.CreateRunspace();
 				runspace.Open();
                 MainWindow.DumpToEventlog(9, "Runspace open");
                 Pipeline pipeline = runspace.CreatePipeline();

@@ -34,7 +34,7 @@ namespace AppV_SelfServe.Lists
 
                 MainWindow.DumpToEventlog(8,  "Begin Client ConnGroup Collection");
 
-                Runspace runspace = RunspaceFactory.CreateRunspace();
+                using Runspace runspace = RunspaceFactory.CreateRunspace();
                 runspace.Open();
                 MainWindow.DumpToEventlog(9,  "Runspace open");
                 Pipeline pipeline = runspace.CreatePipeline();
