@@ -189,8 +189,8 @@ function Enable-AppvClientConnectionGroup {
 }
 
 function Disable-AppvClientConnectionGroup {
-    param([Parameter(Mandatory)][string]$GroupId, [Parameter(Mandatory)][string]$GroupVersionId, [switch]$Global)
-    Set-GroupEnabled $GroupId $GroupVersionId ($PSBoundParameters.ContainsKey('Global')) $false
+    param([Parameter(Mandatory)][string]$GroupId, [Parameter(Mandatory)][string]$VersionId, [switch]$Global)
+    Set-GroupEnabled $GroupId $VersionId ($PSBoundParameters.ContainsKey('Global')) $false
 }
 
 Export-ModuleMember -Function Get-AppvClientPackage, Add-AppvClientPackage, Publish-AppvClientPackage, UnPublish-AppvClientPackage, Remove-AppvClientPackage, Get-AppvClientConnectionGroup, Add-AppvClientConnectionGroup, Enable-AppvClientConnectionGroup, Disable-AppvClientConnectionGroup

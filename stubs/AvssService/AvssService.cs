@@ -106,7 +106,7 @@ namespace AvssService
                         // ^GroupId^GroupVersionId
                         cmdPs1 = new Command("Disable-AppvClientConnectionGroup");
                         cmdPs1.Parameters.Add("GroupId", parts[2]);
-                        cmdPs1.Parameters.Add("GroupVersionId", parts[3]);
+                        cmdPs1.Parameters.Add("VersionId", parts[3]);
                         if (asGlobal)
                         {
                             cmdPs1.Parameters.Add("Global");

@@ -1937,7 +1937,7 @@ namespace AppV_SelfServe
 
                     Command cmdPs1 = new Command("Disable-AppvClientConnectionGroup");
                     cmdPs1.Parameters.Add("GroupId", GroupID);
-                    cmdPs1.Parameters.Add("GroupVersionId", GroupVersionId);
+                    cmdPs1.Parameters.Add("VersionId", GroupVersionId);
                     if (asGlobal)
                     {
                         cmdPs1.Parameters.Add("Global");
