@@ -44,7 +44,7 @@ namespace AppV_SelfServe.Lists
 				string regExExpDir = "&lt;dir&gt; <A HREF=\\\"\\S+\">(?<name>\\S+)</A>";
 				string regExpAppV = "<A HREF=\\\"\\S+.appv\">(?<name>\\S+)</A>";
 				string regExpXml = "<A HREF=\\\"\\S+.xml\">(?<name>\\S+)</A>";
-				ProcessHtmlGroup(_Path, regExExpDir, regExpAppV, regExpXml);
+				result = ProcessHtmlGroup(_Path, regExExpDir, regExpAppV, regExpXml);
 			}
 			catch (Exception ex)
 			{
@@ -54,8 +54,9 @@ namespace AppV_SelfServe.Lists
 			return result;
 		}
 
-		public void ProcessHtmlGroup(string url, string RegExExpDir, string RegExpAppV, string RegExpXml)
+		public bool ProcessHtmlGroup(string url, string RegExExpDir, string RegExpAppV, string RegExpXml)
 		{
+			bool result = true;
 			try
 			{
 				HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(url);
@@ -190,15 +191,21 @@ namespace AppV_SelfServe.Lists
 							{
 								Group group = item4.Groups["name"];
 								string url2 = url + "/" + group.ToString();
-								ProcessHtmlGroup(url2, RegExExpDir, RegExpAppV, RegExpXml);
+								if (!ProcessHtmlGroup(url2, RegExExpDir, RegExpAppV, RegExpXml))
+								{
+									result = false;
+								}
 							}
 						}
 					}
 				}
 			}
-			catch
+			catch (Exception ex3)
 			{
+				MainWindow.DumpToEventlog(1, "GetCollection failure on URL " + url + ": " + ex3.Message);
+				result = false;
 			}
+			return result;
 		}
 
 		public bool GetCollection(int DebugLevel)

@@ -44,7 +44,7 @@ namespace AppV_SelfServe.Lists
 
                 String HtmlWebPage = "<A HREF=\\\"\\S+.AppG\">(?<name>\\S+)</A>";
 
-                ProcessHtmlGroup(_Path, HtmlWebPage);
+                bRetVal = ProcessHtmlGroup(_Path, HtmlWebPage);
             }
             catch (Exception exw)
             {
@@ -56,9 +56,9 @@ namespace AppV_SelfServe.Lists
             return bRetVal;
         }
 
-        public void ProcessHtmlGroup(String url, String RegExpAppG)
+        public bool ProcessHtmlGroup(String url, String RegExpAppG)
         {
-
+            bool bRetVal = true;
 
             try
             {
@@ -108,9 +108,12 @@ namespace AppV_SelfServe.Lists
                     }
                 }
             }
-            catch
+            catch (Exception exw)
             {
+                MainWindow.DumpToEventlog(1, "GetCollection failure on URL " + url + ": " + exw.Message);
+                bRetVal = false;
             }
+            return bRetVal;
         }
 
         public bool GetCollection(int DebugLevel)
