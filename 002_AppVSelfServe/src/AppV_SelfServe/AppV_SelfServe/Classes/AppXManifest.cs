@@ -564,6 +564,12 @@ namespace AppV_SelfServe.Classes
                         {
                             case "TARGETOSES":
                             case "APPV:TARGETOSES":
+                                // Read() never stops on an attribute: the sequencing station's architecture is read on its element
+                                String arch = xP.GetAttribute("SequencingStationProcessorArchitecture");
+                                if (arch != null && arch.ToUpper().Equals("X64"))
+                                { manifest.prerequisites.SequencedOnX64 = true; }
+                                else if (arch != null && arch.ToUpper().Equals("X86"))
+                                { manifest.prerequisites.SequencedOnX64 = false; }
                                 break;
                             case "TARGETOS":
                             case "APPV:TARGETOS":
@@ -889,7 +895,7 @@ namespace AppV_SelfServe.Classes
                                                 case "NAME":
                                                     try
                                                     {
-                                                        application.visualelements.name = xA.ReadElementContentAsString();
+                                                        application.visualelements.name = xV.ReadElementContentAsString();
                                                     }
                                                     catch (Exception e1)
                                                     {
@@ -899,7 +905,7 @@ namespace AppV_SelfServe.Classes
                                                 case "VERSION":
                                                     try
                                                     {
-                                                        application.visualelements.version = xA.ReadElementContentAsString();
+                                                        application.visualelements.version = xV.ReadElementContentAsString();
                                                     }
                                                     catch (Exception e1)
                                                     {
@@ -4024,6 +4030,7 @@ namespace AppV_SelfServe.Classes
                         {
                             case "FILEEXTENSION":
                             case "APPV:FILEEXTENSION":
+                            fta.fileextension.mimeassociation = xF.GetAttribute("MimeAssociation");
                             break;
                             case "PREVIEWHANDLER":
                             case "APPV:PREVIEWHANDLER":
@@ -4397,7 +4404,7 @@ namespace AppV_SelfServe.Classes
                             case "APPV:FRIENDLYTYPENAME":
                                 try
                                 {
-                                    urlp.applicationurlprotocol.defaulticon = xU.ReadElementContentAsString();
+                                    urlp.applicationurlprotocol.friendlytypename = xU.ReadElementContentAsString();
                                 }
                                 catch (Exception e1)
                                 {
@@ -4565,7 +4572,7 @@ namespace AppV_SelfServe.Classes
                             case "APPV:DEFAULTICON":
                                 try
                                 {
-                                    e.description = xE.ReadElementContentAsString();
+                                    e.defaulticon = xE.ReadElementContentAsString();
                                 }
                                 catch (Exception e1)
                                 {
@@ -4693,7 +4700,7 @@ namespace AppV_SelfServe.Classes
                             case "APPV:DEFAULTICON":
                                 try
                                 {
-                                    e.description = xE.ReadElementContentAsString();
+                                    e.defaulticon = xE.ReadElementContentAsString();
                                 }
                                 catch (Exception e1)
                                 {
