@@ -1,5 +1,6 @@
 using System;
 using System.DirectoryServices;
+using System.Security.Principal;
 
 namespace AppV_SelfServe.AD
 {
@@ -65,7 +66,7 @@ namespace AppV_SelfServe.AD
             try
             {
 
-                _sid = objUserEntry.Properties["sid"].Value.ToString();
+                _sid = new SecurityIdentifier((byte[])objUserEntry.Properties["objectSid"].Value, 0).ToString();
             }
             catch { }
 
