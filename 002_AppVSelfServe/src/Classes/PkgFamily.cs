@@ -22,7 +22,7 @@ namespace AppV_SelfServe.Classes
             // Loop through in ascending order
             foreach (PkgFamilyDisplayItem fItem in PkgVersions)
             {
-                int comparevalue = fItem.Version.CompareTo(clientItem.Version);
+                int comparevalue = CompareVersions(fItem.Version, clientItem.Version);
                 if (comparevalue == 0)  // Found match, update client parameters
                 {
                     fItem.cItem = clientItem;
@@ -57,7 +57,7 @@ namespace AppV_SelfServe.Classes
             // Loop through in ascending order
             foreach (PkgFamilyDisplayItem fItem in PkgVersions)
             {
-                if (fItem.Version.CompareTo(item.Version) > 0) // Existing version is bigger than our target version
+                if (CompareVersions(fItem.Version, item.Version) > 0) // Existing version is bigger than our target version
                 {
                     PkgVersions.Insert(idx, item);  // Insert into the list
                     return; // Done
@@ -66,6 +66,17 @@ namespace AppV_SelfServe.Classes
             }
             // Have now come to the end of the list, or its the first version to be added, so append
             PkgVersions.Add(item);  // Insert into the list
+        }
+
+        // Versions compare by their numbers (9 before 10); one that is no version number, such as "Unknown", by its text
+        private static int CompareVersions(string version1, string version2)
+        {
+            Version v1, v2;
+            if (Version.TryParse(version1, out v1) && Version.TryParse(version2, out v2))
+            {
+                return v1.CompareTo(v2);
+            }
+            return version1.CompareTo(version2);
         }
 
         public PkgFamilyDisplayItem FindPFDI_byVersion(string version)
