@@ -28,6 +28,7 @@ namespace AppV_SelfServe.Classes.AppVManifest
             targetsX64.Server2003 = value;
             targetsX64.Server2008 = value;
             targetsX64.Server2008R2 = value;
+            targetsX64.Server2012 = value;
         }
         public void SetAll()
         {
