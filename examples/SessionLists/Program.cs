@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using AppV_SelfService;
 
-// Fills the session structures of part 001 for this process's own session and prints what each list holds.
+// Fills the session structures of AppV_SelfService for this process's own session and prints what each list holds.
 // usage: SessionLists CONTENT_URI   (the package store: a web folder or a \\server\share)
 namespace SessionLists
 {

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace AppV_SelfService.Tests
 {
-    // The target operating systems a package's manifest names (part 002's plain data class).
+    // The target operating systems a package's manifest names (AppV_SelfServe's plain data class).
     public class TargetOsListTests
     {
         [Fact]
