@@ -45,9 +45,9 @@ namespace AppV_SelfServe
         static public List<Principal> MachinesGroupsPrincipalList = new List<Principal>();
 
         private static bool EventLogCreationState = false;
-        private static string eSource2 = "AppV-SelfServe";
+        private static string eSource = "AppV-SelfServe";
         private static string eLog = "LorroTia";
-        private static EventSourceCreationData mySourceData2;
+        private static EventSourceCreationData mySourceData;
 
         private BackgroundWorker BGIcon_BackgroundWorker;
         private BackgroundWorker BGRationalize_BackgroundWorker;
@@ -345,7 +345,7 @@ namespace AppV_SelfServe
 
         }
 
-        public string EncaseEnParens(string input)
+        public string EncaseInQuotes(string input)
         {
             return "\"" + input + "\"";
         }
@@ -558,7 +558,7 @@ namespace AppV_SelfServe
 
             Classes.SortedPkgFamilies t_pkgsSortedByName = new Classes.SortedPkgFamilies();
             RationalizeForByName(t_pkgsSortedByName);
-            RationalizeForByState2(t_pkgsSortedByName, t_fCurrentPackages, t_fUpgradablePackages, t_fAvailablePackages, t_fUnauthorizedPackages, t_fUnavailablePackages);
+            RationalizeForByState(t_pkgsSortedByName, t_fCurrentPackages, t_fUpgradablePackages, t_fAvailablePackages, t_fUnauthorizedPackages, t_fUnavailablePackages);
 
             Classes.SortedConnectionGroupFamilies t_ConnectionGroupsSortByName = new Classes.SortedConnectionGroupFamilies();
             RationalizeForConnGroups(t_pkgsSortedByName, M_UNC_ConnGroups, M_Client_ConnGroups, t_ConnectionGroupsSortByName);
@@ -776,7 +776,7 @@ namespace AppV_SelfServe
             }
         }
 
-        private void RationalizeForByState2(Classes.SortedPkgFamilies t_PkgsSortedByName, ObservableCollection<Classes.PkgFamilyDisplayItem> t_fCurrentPackages, ObservableCollection<Classes.PkgFamilyDisplayItem> t_fUpgradablePackages, ObservableCollection<Classes.PkgFamilyDisplayItem> t_fAvailablePackages, ObservableCollection<Classes.PkgFamilyDisplayItem> t_fUnauthorizedPackages, ObservableCollection<Classes.PkgFamilyDisplayItem> t_fUnavailablePackages)
+        private void RationalizeForByState(Classes.SortedPkgFamilies t_PkgsSortedByName, ObservableCollection<Classes.PkgFamilyDisplayItem> t_fCurrentPackages, ObservableCollection<Classes.PkgFamilyDisplayItem> t_fUpgradablePackages, ObservableCollection<Classes.PkgFamilyDisplayItem> t_fAvailablePackages, ObservableCollection<Classes.PkgFamilyDisplayItem> t_fUnauthorizedPackages, ObservableCollection<Classes.PkgFamilyDisplayItem> t_fUnavailablePackages)
         {
             try
             {
@@ -807,14 +807,14 @@ namespace AppV_SelfServe
                                     break;
 
                                 default:
-                                    DumpToEventlog(1, "RationalizeForByState2 Unknown FamilyBucket ");
+                                    DumpToEventlog(1, "RationalizeForByState Unknown FamilyBucket ");
                                     break;
                             }
 
                         }
                         catch (Exception e)
                         {
-                            DumpToEventlog(1, "RationalizeForByState2 Error: " + e.Message);
+                            DumpToEventlog(1, "RationalizeForByState Error: " + e.Message);
                         }
                     }
                    
@@ -823,7 +823,7 @@ namespace AppV_SelfServe
             }
             catch (Exception e)
             {
-                DumpToEventlog(1, "RationalizeForByState2 error: " + e.Message);
+                DumpToEventlog(1, "RationalizeForByState error: " + e.Message);
             }
         }
         private void RationalizeForConnGroups(Classes.SortedPkgFamilies t_PkgsSortedByName, Lists.List_UNC_ConnGroups UncConnGroups, Lists.List_ClientConnGroups ClientConnGroups, Classes.SortedConnectionGroupFamilies t_ConnectionGroupsSortedByName)
@@ -2667,7 +2667,7 @@ namespace AppV_SelfServe
             return null;
         }
 
-        public Classes.PkgItemUNC FindNeweR_URIItemByNameId(string name, string PkgId, string PkgVerId, string Version)
+        public Classes.PkgItemUNC FindNewer_UncItemByNameId(string name, string PkgId, string PkgVerId, string Version)
         {
             Classes.PkgItemUNC retVal = null;
             try
@@ -3077,12 +3077,12 @@ namespace AppV_SelfServe
             {
                 if (EventLogCreationState == false)
                 {
-                        mySourceData2 = new EventSourceCreationData(eSource2, eLog);
+                        mySourceData = new EventSourceCreationData(eSource, eLog);
                         try
                         {
-                            if (!EventLog.SourceExists(mySourceData2.Source))
+                            if (!EventLog.SourceExists(mySourceData.Source))
                             {
-                                EventLog.CreateEventSource(mySourceData2);
+                                EventLog.CreateEventSource(mySourceData);
                             }
                         }
                         catch
@@ -3119,11 +3119,11 @@ namespace AppV_SelfServe
                     }
                     if (DebugLevel <= 1)
                     {
-                        EventLog.WriteEntry(eSource2, msg, EventLogEntryType.Error, DebugLevel);
+                        EventLog.WriteEntry(eSource, msg, EventLogEntryType.Error, DebugLevel);
                     }
                     else
                     {
-                        EventLog.WriteEntry(eSource2, msg, EventLogEntryType.Information, DebugLevel);
+                        EventLog.WriteEntry(eSource, msg, EventLogEntryType.Information, DebugLevel);
                     }
                 }
                 catch (Exception e)

@@ -32,13 +32,13 @@ namespace AppV_SelfService
             if (adu != null && adu.MyAppObjects != null && adu.MyAppObjects.Count > 0)
             {
                 // pull all the current user identities once per pass to speed up tests for multiple apps.
-                string SusbetName = null;
+                string UserDomainName = null;
                 PrincipalContext SubscriberPrincipalContext = null;
                 UserPrincipal CurrentUserPrincipal = null;
                 if (CurrentUserWindowsIdentity != null)
                 {
-                    SusbetName = CurrentUserWindowsIdentity.Name.Substring(0, CurrentUserWindowsIdentity.Name.IndexOf('\\'));
-                    SubscriberPrincipalContext = new PrincipalContext(ContextType.Domain, SusbetName);
+                    UserDomainName = CurrentUserWindowsIdentity.Name.Substring(0, CurrentUserWindowsIdentity.Name.IndexOf('\\'));
+                    SubscriberPrincipalContext = new PrincipalContext(ContextType.Domain, UserDomainName);
                     CurrentUserPrincipal = UserPrincipal.FindByIdentity(SubscriberPrincipalContext, CurrentUserWindowsIdentity.Name);
                 }
 
@@ -69,7 +69,7 @@ namespace AppV_SelfService
                         byte[] TheSidBytes = (byte[])de1.InvokeGet("objectsid");
                        
                         // so we can reference it 
-                        string theSID = adu.AsGuidString(TheSidBytes);
+                        string theSID = adu.AsSidString(TheSidBytes);
 
                         //  Most important thing here isn't the direct name we force to match,  we have to match up the GUID group.
                         if (CurrentUserPrincipal != null)

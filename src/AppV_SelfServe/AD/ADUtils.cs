@@ -240,9 +240,9 @@ namespace AppV_SelfServe.AD
             {                
                 
                 {
-                    byte[] classId = (byte[])AppPkgOuDe.InvokeGet("objectsid");
+                    byte[] sidBytes = (byte[])AppPkgOuDe.InvokeGet("objectsid");
 
-                    String compareId = AsGuidString(classId);
+                    String compareId = AsSidString(sidBytes);
 
                     for (int i = 0; i < CurrentUserIdentity.Groups.Count; i++)
                     {
@@ -368,9 +368,9 @@ namespace AppV_SelfServe.AD
             try
             {
 
-                byte[] classId = (byte[])AppPkgOuDe.InvokeGet("objectsid");
+                byte[] sidBytes = (byte[])AppPkgOuDe.InvokeGet("objectsid");
 
-                String compareId = AsGuidString(classId);
+                String compareId = AsSidString(sidBytes);
 
   
                 String machinecompare = CurrentMachineWindowsIdentity.Sid.ToString();
@@ -504,30 +504,30 @@ namespace AppV_SelfServe.AD
             return escaped.ToString();
         }
 
-        public String AsGuidString(byte[] ByteArray)
+        public String AsSidString(byte[] ByteArray)
         {
 
-            StringBuilder strGuidString = new StringBuilder();
+            StringBuilder strSidString = new StringBuilder();
 
-            strGuidString.Append("S-");
+            strSidString.Append("S-");
             try
             {
-                strGuidString.Append(ByteArray[0].ToString());
+                strSidString.Append(ByteArray[0].ToString());
 
                 if ((ByteArray[6] != 0) || (ByteArray[5] != 0))
                 {
-                    strGuidString.Append("-");
+                    strSidString.Append("-");
 
                     for (int i = 1; i <= 6; i++)
                     {
-                        strGuidString.AppendFormat(@"\{0}", ByteArray[i].ToString("X2"));
+                        strSidString.AppendFormat(@"\{0}", ByteArray[i].ToString("X2"));
                     }
                 }
                 else
                 {
                     Int64 iVal = (ByteArray[1] + (ByteArray[2] << 8) + (ByteArray[3] << 16) + (ByteArray[4] << 24));
-                    strGuidString.Append("-");
-                    strGuidString.Append(iVal.ToString());
+                    strSidString.Append("-");
+                    strSidString.Append(iVal.ToString());
                 }
 
                 int iSubAuthorityCount = Convert.ToInt32(ByteArray[7]);
@@ -537,14 +537,14 @@ namespace AppV_SelfServe.AD
                 {
                     iSubAuthorityOffset = 8 + (i * 4);
                     UInt32 iSubAuthority = BitConverter.ToUInt32(ByteArray, iSubAuthorityOffset);
-                    strGuidString.Append("-");
-                    strGuidString.Append(iSubAuthority.ToString());
+                    strSidString.Append("-");
+                    strSidString.Append(iSubAuthority.ToString());
                 }
             }
             catch
             {
             }
-            return strGuidString.ToString();
+            return strSidString.ToString();
 
         }
     }

@@ -36,7 +36,7 @@ namespace AppV_SelfServe.Lists
 						MainWindow.DumpToEventlog(8, "Checking AD Group " + groupName.ToString());
 						PropertyValueCollection propertyValueCollection = de2.Properties["objectsid"];
 						byte[] sid = (byte[])de2.InvokeGet("objectsid");
-						string groupSid = adu.AsGuidString(sid);
+						string groupSid = adu.AsSidString(sid);
 						bool assignedToUser = false;
 						bool assignedToMachine = false;
 						if (userPrincipal != null)
