@@ -61,7 +61,7 @@ namespace AppV_SelfServe
         private ComputerPrincipal M_CurrentMachineWindowsIdentity;
         public static string M_CurrentMachineName;
 
-        private int ViewMode = 0;
+        private ViewModes ViewMode = ViewModes.ByStatus;
 
         private AD.ADUtils M_adu;
         private Lists.List_AD_Ou_AppItems M_AD_Ou_AppItems;
@@ -2241,13 +2241,13 @@ namespace AppV_SelfServe
                 // if something is visible, and it is not minimized -- give it a row
                 int numToAutoSize = 0;
 
-                double reservedHeight = 58; // menu and the two rows in the master grid, 23, 23 and 12 for some padding
+                double reservedHeight = (int)FixedSizes.HeightFixedPortion; // menu and the two rows in the master grid, 23, 23 and 12 for some padding
  
 
                 // count the number that are visible and want to be auto sized
                 if (Sz_Available.is_minimized)
                 {
-                    Sz_Available.current_height = 25;
+                    Sz_Available.current_height = (int)FixedSizes.MinimizedHeight;
                     AvailablePackages.Height = Sz_Available.current_height;
                     GridViewByStatus.RowDefinitions[0].Height = new GridLength(Sz_Available.current_height);
                     reservedHeight += Sz_Available.current_height;
@@ -2259,7 +2259,7 @@ namespace AppV_SelfServe
 
                 if (Sz_Upgrade.is_minimized)
                 {
-                    Sz_Upgrade.current_height = 25;
+                    Sz_Upgrade.current_height = (int)FixedSizes.MinimizedHeight;
                     UpgradePackages.Height = Sz_Upgrade.current_height;
                     G_UpgradePackages.Height = Sz_Upgrade.current_height;
                     GridViewByStatus.RowDefinitions[1].Height = new GridLength(Sz_Upgrade.current_height);
@@ -2272,7 +2272,7 @@ namespace AppV_SelfServe
 
                 if (Sz_Current.is_minimized)
                 {
-                    Sz_Current.current_height = 25;
+                    Sz_Current.current_height = (int)FixedSizes.MinimizedHeight;
                     CurrentPackages.Height = Sz_Current.current_height;
                     GridViewByStatus.RowDefinitions[2].Height = new GridLength(Sz_Current.current_height);
                     reservedHeight += Sz_Current.current_height;
@@ -2284,7 +2284,7 @@ namespace AppV_SelfServe
 
                 if (Sz_Unauthorized.is_minimized)
                 {
-                    Sz_Unauthorized.current_height = 25;
+                    Sz_Unauthorized.current_height = (int)FixedSizes.MinimizedHeight;
                     UnauthorizedPackages.Height = Sz_Unauthorized.current_height;
                     GridViewByStatus.RowDefinitions[3].Height = new GridLength(Sz_Unauthorized.current_height);
                     reservedHeight += Sz_Unauthorized.current_height;
@@ -2299,7 +2299,7 @@ namespace AppV_SelfServe
                     G_UnavailablePackages.Visibility = System.Windows.Visibility.Visible;
                     if (Sz_UnAvailable.is_minimized)
                     {
-                        Sz_UnAvailable.current_height = 25;
+                        Sz_UnAvailable.current_height = (int)FixedSizes.MinimizedHeight;
                         UnavailablePackages.Height = Sz_UnAvailable.current_height;
                         GridViewByStatus.RowDefinitions[4].Height = new GridLength(Sz_UnAvailable.current_height);
                         reservedHeight += Sz_UnAvailable.current_height;
@@ -2322,9 +2322,9 @@ namespace AppV_SelfServe
                 if (numToAutoSize>0)
                 {
                     double newHeight = (ActualHeight - reservedHeight) / numToAutoSize;
-                    if (newHeight<25)
+                    if (newHeight<(int)FixedSizes.MinimalComponentHeight)
                     { 
-                        newHeight = 25; 
+                        newHeight = (int)FixedSizes.MinimalComponentHeight; 
                     }
 
                     if (!Sz_Available.is_minimized)
@@ -2368,8 +2368,8 @@ namespace AppV_SelfServe
                     }
                    
                 }
-                AllDetectedPackages.Height = ActualHeight - 95;
-                AllDetectedConnGroups.Height = ActualHeight - 95;
+                AllDetectedPackages.Height = ActualHeight - (int)FixedSizes.HeightFixedPortionNames;
+                AllDetectedConnGroups.Height = ActualHeight - (int)FixedSizes.HeightFixedPortionNames;
             }
             catch
             {}
@@ -2379,14 +2379,14 @@ namespace AppV_SelfServe
         {
             try
             {
-                double newWidth = (ActualWidth - 28);
+                double newWidth = (ActualWidth - (int)FixedSizes.WidthFixedPortion);
                 AvailablePackages.Width = newWidth;
                 UpgradePackages.Width = newWidth;
                 CurrentPackages.Width = newWidth;
                 UnauthorizedPackages.Width = newWidth;
                 UnavailablePackages.Width = (newWidth - 10);
-                AllDetectedPackages.Width = ActualWidth - 28;
-                AllDetectedConnGroups.Width = ActualWidth - 28;
+                AllDetectedPackages.Width = ActualWidth - (int)FixedSizes.WidthFixedPortionNames;
+                AllDetectedConnGroups.Width = ActualWidth - (int)FixedSizes.WidthFixedPortionNames;
             }
             catch
             {
@@ -3205,7 +3205,7 @@ namespace AppV_SelfServe
 
         private void Status_Checked(object sender, RoutedEventArgs e)
         {
-            ViewMode = 0;
+            ViewMode = ViewModes.ByStatus;
             try
             {
                 MiByName.IsChecked = false;
@@ -3222,7 +3222,7 @@ namespace AppV_SelfServe
 
         private void Name_Checked(object sender, RoutedEventArgs e)
         {
-            ViewMode = 1;
+            ViewMode = ViewModes.ByName;
             try
             {
                 MiByStatus.IsChecked = false;
@@ -3238,7 +3238,7 @@ namespace AppV_SelfServe
 
         private void ConnGroups_Checked(object sender, RoutedEventArgs e)
         {
-            ViewMode = 2;
+            ViewMode = ViewModes.byConnGroup;
             try
             {
                 MiByName.IsChecked = false;
