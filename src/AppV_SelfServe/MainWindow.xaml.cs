@@ -1923,7 +1923,6 @@ namespace AppV_SelfServe
         public void DisableConnGroup(string GroupID, string GroupVersionId, bool asGlobal)
         {
             string cmd1 = "";
-            string cmd2 = "";
 
             try
             {
@@ -3126,9 +3125,8 @@ namespace AppV_SelfServe
                         EventLog.WriteEntry(eSource, msg, EventLogEntryType.Information, DebugLevel);
                     }
                 }
-                catch (Exception e)
+                catch
                 {
-                    string junk = " " + e.Message + " ";
                 }
             }
         }

@@ -60,13 +60,12 @@ namespace AppV_SelfService
                     {
                         AppVSelfService.DumpToEventLog((int)AppVSelfService.LogLevels.fun_with_fentavel, AppVSelfService.PrintSessionId(SessionId) + " object " + i.ToString() + " to be checked."); 
 
-                        DirectoryEntry de1 = adu.MyAppObjects[i].GetDirectoryEntry();
+                        DirectoryEntry groupEntry = adu.MyAppObjects[i].GetDirectoryEntry();
 
                         // this will be the only place we have a direct cross referenec for the GUID
                         // since we don't have much in the way of 4.5, we do this by hand.
-                        object theName = de1.InvokeGet("cn");
-                        var theSidProperty = de1.Properties["objectsid"];
-                        byte[] TheSidBytes = (byte[])de1.InvokeGet("objectsid");
+                        object theName = groupEntry.InvokeGet("cn");
+                        byte[] TheSidBytes = (byte[])groupEntry.InvokeGet("objectsid");
                        
                         // so we can reference it 
                         string theSID = adu.AsSidString(TheSidBytes);

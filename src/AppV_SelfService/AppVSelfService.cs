@@ -70,9 +70,8 @@ namespace AppV_SelfService
                         EventLog.WriteEntry(eSource, msg, EventLogEntryType.Information, DebugLevel);
                     }
                 }
-                catch (Exception e)
+                catch
                 {
-                    string junk = " " + e.Message + " ";
                 }
             }
         }

@@ -30,12 +30,11 @@ namespace AppV_SelfServe.Lists
 					try
 					{
 						MainWindow.DumpToEventlog(7, "Check1");
-						DirectoryEntry de2 = adu.MyAppObjects[i].GetDirectoryEntry();
+						DirectoryEntry groupEntry = adu.MyAppObjects[i].GetDirectoryEntry();
 						MainWindow.DumpToEventlog(7, "Check2");
-						object groupName = de2.InvokeGet("cn");
+						object groupName = groupEntry.InvokeGet("cn");
 						MainWindow.DumpToEventlog(8, "Checking AD Group " + groupName.ToString());
-						PropertyValueCollection propertyValueCollection = de2.Properties["objectsid"];
-						byte[] sid = (byte[])de2.InvokeGet("objectsid");
+						byte[] sid = (byte[])groupEntry.InvokeGet("objectsid");
 						string groupSid = adu.AsSidString(sid);
 						bool assignedToUser = false;
 						bool assignedToMachine = false;

@@ -65,29 +65,29 @@ namespace AppV_SelfServe.Lists
 				{
 					string input = streamReader.ReadToEnd();
 					PkgItemUNC pkgItemUNC = new PkgItemUNC(url);
-					Regex regex = new Regex(RegExpAppV);
-					MatchCollection matchCollection = regex.Matches(input);
-					if (matchCollection.Count > 0)
+					Regex appvRegex = new Regex(RegExpAppV);
+					MatchCollection appvMatches = appvRegex.Matches(input);
+					if (appvMatches.Count > 0)
 					{
-						foreach (Match item in matchCollection)
+						foreach (Match appvMatch in appvMatches)
 						{
-							if (item.Success)
+							if (appvMatch.Success)
 							{
-								string appvName = item.Groups["name"].ToString();
+								string appvName = appvMatch.Groups["name"].ToString();
 								pkgItemUNC.AddAppVName(appvName);
-								Console.WriteLine(item.Groups["name"]);
+								Console.WriteLine(appvMatch.Groups["name"]);
 							}
 						}
 					}
-					Regex regex2 = new Regex(RegExpXml);
-					MatchCollection matchCollection2 = regex2.Matches(input);
-					if (matchCollection2.Count > 0)
+					Regex xmlRegex = new Regex(RegExpXml);
+					MatchCollection xmlMatches = xmlRegex.Matches(input);
+					if (xmlMatches.Count > 0)
 					{
-						foreach (Match item2 in matchCollection2)
+						foreach (Match xmlMatch in xmlMatches)
 						{
-							if (item2.Success)
+							if (xmlMatch.Success)
 							{
-								string xmlName = item2.Groups["name"].ToString();
+								string xmlName = xmlMatch.Groups["name"].ToString();
 								if (xmlName.Contains("DeploymentConfig"))
 								{
 									pkgItemUNC.AddDepCfgName(xmlName);
@@ -124,16 +124,15 @@ namespace AppV_SelfServe.Lists
 														try
 														{
 															MainWindow.DumpToEventlog(7, "Try to find icon " + pkgItemUNC.Icons[0]);
-															ICSharpCode.SharpZipLib.Zip.ZipEntry zipEntry = null;
-															zipEntry = zipFile.GetEntry(pkgItemUNC.Icons[0]);
+															ICSharpCode.SharpZipLib.Zip.ZipEntry zipEntry = zipFile.GetEntry(pkgItemUNC.Icons[0]);
 															if (zipEntry == null)
 															{
-																foreach (ICSharpCode.SharpZipLib.Zip.ZipEntry item3 in zipFile)
+																foreach (ICSharpCode.SharpZipLib.Zip.ZipEntry zipItem in zipFile)
 																{
-																	MainWindow.DumpToEventlog(7, "filename=" + item3.Name);
-																	if (item3.Name.Equals(pkgItemUNC.Icons[0]))
+																	MainWindow.DumpToEventlog(7, "filename=" + zipItem.Name);
+																	if (zipItem.Name.Equals(pkgItemUNC.Icons[0]))
 																	{
-																		zipEntry = item3;
+																		zipEntry = zipItem;
 																		MainWindow.DumpToEventlog(7, "icon match");
 																		break;
 																	}
@@ -143,10 +142,10 @@ namespace AppV_SelfServe.Lists
 															if (zipEntry.IsCompressionMethodSupported())
 															{
 																MainWindow.DumpToEventlog(7, "Try to stream icon");
-																using (Stream stream2 = zipFile.GetInputStream(zipEntry))
+																using (Stream iconStream = zipFile.GetInputStream(zipEntry))
 																{
 																	MainWindow.DumpToEventlog(7, "Try to create memory icon");
-																	IconBitmapDecoder iconBitmapDecoder = new IconBitmapDecoder(stream2, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
+																	IconBitmapDecoder iconBitmapDecoder = new IconBitmapDecoder(iconStream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
 																	int bestFrame = 0;
 																	double bestHeight = 0.0;
 																	for (int i = 0; i < iconBitmapDecoder.Frames.Count; i++)
@@ -176,22 +175,22 @@ namespace AppV_SelfServe.Lists
 								}
 							}
 						}
-						catch (Exception ex2)
+						catch (Exception ex)
 						{
-							MainWindow.DumpToEventlog(1, "Error Processing APPV file " + appvPath + " ERR=" + ex2.Message);
+							MainWindow.DumpToEventlog(1, "Error Processing APPV file " + appvPath + " ERR=" + ex.Message);
 						}
 					}
-					Regex regex3 = new Regex(RegExExpDir);
-					MatchCollection matchCollection3 = regex3.Matches(input);
-					if (matchCollection3.Count > 0)
+					Regex dirRegex = new Regex(RegExExpDir);
+					MatchCollection dirMatches = dirRegex.Matches(input);
+					if (dirMatches.Count > 0)
 					{
-						foreach (Match item4 in matchCollection3)
+						foreach (Match dirMatch in dirMatches)
 						{
-							if (item4.Success)
+							if (dirMatch.Success)
 							{
-								Group group = item4.Groups["name"];
-								string url2 = url + "/" + group.ToString();
-								if (!ProcessHtmlGroup(url2, RegExExpDir, RegExpAppV, RegExpXml))
+								Group group = dirMatch.Groups["name"];
+								string subUrl = url + "/" + group.ToString();
+								if (!ProcessHtmlGroup(subUrl, RegExExpDir, RegExpAppV, RegExpXml))
 								{
 									result = false;
 								}
@@ -200,9 +199,9 @@ namespace AppV_SelfServe.Lists
 					}
 				}
 			}
-			catch (Exception ex3)
+			catch (Exception ex)
 			{
-				MainWindow.DumpToEventlog(1, "GetCollection failure on URL " + url + ": " + ex3.Message);
+				MainWindow.DumpToEventlog(1, "GetCollection failure on URL " + url + ": " + ex.Message);
 				result = false;
 			}
 			return result;
@@ -268,8 +267,7 @@ namespace AppV_SelfServe.Lists
 											try
 											{
 												MainWindow.DumpToEventlog(7, "Try to find icon " + pkgItemUNC.Icons[0]);
-												ICSharpCode.SharpZipLib.Zip.ZipEntry zipEntry = null;
-												zipEntry = zipFile.GetEntry(pkgItemUNC.Icons[0]);
+												ICSharpCode.SharpZipLib.Zip.ZipEntry zipEntry = zipFile.GetEntry(pkgItemUNC.Icons[0]);
 												if (zipEntry == null)
 												{
 													foreach (ICSharpCode.SharpZipLib.Zip.ZipEntry item in zipFile)
@@ -318,19 +316,19 @@ namespace AppV_SelfServe.Lists
 							}
 						}
 					}
-					catch (Exception ex2)
+					catch (Exception ex)
 					{
-						MainWindow.DumpToEventlog(1, "Error Processing APPV file " + appvPath + " ERR=" + ex2.Message);
+						MainWindow.DumpToEventlog(1, "Error Processing APPV file " + appvPath + " ERR=" + ex.Message);
 					}
 				}
-				foreach (DirectoryInfo folder2 in folder.EnumerateDirectories())
+				foreach (DirectoryInfo subFolder in folder.EnumerateDirectories())
 				{
-					ProcessDI(folder2);
+					ProcessDI(subFolder);
 				}
 			}
-			catch (Exception ex3)
+			catch (Exception ex)
 			{
-				MainWindow.DumpToEventlog(1, "ProcessDI failure: " + ex3.Message);
+				MainWindow.DumpToEventlog(1, "ProcessDI failure: " + ex.Message);
 			}
 		}
 
@@ -418,9 +416,9 @@ namespace AppV_SelfServe.Lists
 										{
 											item.PkgInternal_IDGuid = xmlReader.GetAttribute("auto-ns1:PackageId");
 										}
-										catch (Exception ex2)
+										catch (Exception ex)
 										{
-											MainWindow.DumpToEventlog(10, "AppXManifest:Identity.PackageId ERR=" + ex2.Message);
+											MainWindow.DumpToEventlog(10, "AppXManifest:Identity.PackageId ERR=" + ex.Message);
 										}
 									}
 									try
@@ -436,9 +434,9 @@ namespace AppV_SelfServe.Lists
 										{
 											item.PkgInternal_VersionIDGuid = xmlReader.GetAttribute("auto-ns1:VersionId");
 										}
-										catch (Exception ex3)
+										catch (Exception ex)
 										{
-											MainWindow.DumpToEventlog(10, "AppXManifest:Identiry.VersionId ERR=" + ex3.Message);
+											MainWindow.DumpToEventlog(10, "AppXManifest:Identiry.VersionId ERR=" + ex.Message);
 										}
 									}
 								}
@@ -448,9 +446,9 @@ namespace AppV_SelfServe.Lists
 								{
 									item.PkgInternal_Name = xmlReader.ReadInnerXml();
 								}
-								catch (Exception ex4)
+								catch (Exception ex)
 								{
-									MainWindow.DumpToEventlog(10, "AppXManifest:Identity.Name ERR=" + ex4.Message);
+									MainWindow.DumpToEventlog(10, "AppXManifest:Identity.Name ERR=" + ex.Message);
 								}
 								break;
 							}
@@ -462,9 +460,9 @@ namespace AppV_SelfServe.Lists
 					xmlReader.Close();
 				}
 			}
-			catch (Exception ex5)
+			catch (Exception ex)
 			{
-				MainWindow.DumpToEventlog(1, "Unexpected error reading manifest: " + ex5.Message);
+				MainWindow.DumpToEventlog(1, "Unexpected error reading manifest: " + ex.Message);
 				result = false;
 			}
 			return result;
