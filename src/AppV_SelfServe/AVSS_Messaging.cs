@@ -31,7 +31,7 @@ namespace AppV_SelfServe
         public int WriteString(string outString)
         {
             byte[] outBuffer = streamEncoding.GetBytes(outString);
-            int len = Math.Min(outBuffer.Length, (int)UInt16.MaxValue);
+            int len = Math.Min(outBuffer.Length, UInt16.MaxValue);
             ioStream.WriteByte((byte)(len / 256));
             ioStream.WriteByte((byte)(len & 255));
             ioStream.Write(outBuffer, 0, len);
