@@ -111,7 +111,7 @@ namespace AppV_SelfServe
             get { return M_fUnavailablePackages; }
         }
 
-        public ManualResetEvent[] RemediationWaitFors = new ManualResetEvent[3];
+        public ManualResetEvent[] RemediationWaitFors = { new ManualResetEvent(false), new ManualResetEvent(false), new ManualResetEvent(false) };
 
         private void AddConnGroup(string SharePath, bool enableonly, string GroupID, string GroupVersionId, bool asGlobal)
         {
@@ -2562,7 +2562,7 @@ namespace AppV_SelfServe
 
             for (int i=0;i<3;i++)
             {
-                RemediationWaitFors[i] = new ManualResetEvent(false);
+                RemediationWaitFors[i].Reset();     // the same events, so a rationalize worker still waiting from the last pass goes on with this one
             }
             InitializeAD();
             InitializeContentList();
