@@ -73,7 +73,7 @@ namespace AppV_SelfServe.AD
 
             try
             {
-                LdapConnection connection = new LdapConnection("");                
+                using LdapConnection connection = new LdapConnection("");                
                 SearchRequest searchRequest =  new SearchRequest();
                 searchRequest.Scope = System.DirectoryServices.Protocols.SearchScope.Base;
                 SearchResponse PartitionResponse = (SearchResponse)connection.SendRequest(searchRequest);
@@ -102,6 +102,7 @@ namespace AppV_SelfServe.AD
             catch (Exception exge)
             {
                 MainWindow.DumpToEventlog(2,"GetAdEntryObject: Error unable to talk to Domain. " + exge.Message);
+                MyDirObject = null;
             }
 
             return MyDirObject;
@@ -134,7 +135,10 @@ namespace AppV_SelfServe.AD
                     myMachineGroups.Add(WE);
                 }
             }
-            catch { }
+            catch (Exception exgg)
+            {
+                MainWindow.DumpToEventlog(1,"GetMachineGroupsPrincipals Error: " + exgg.Message);
+            }
 
             return myMachineGroups;
         }
@@ -157,7 +161,7 @@ namespace AppV_SelfServe.AD
                     LocAppOu.Filter = "(&(objectClass=organizationalUnit)(ou=" + AppOu + "))";
                 }
 
-                SearchResultCollection myResultSet = LocAppOu.FindAll();
+                using SearchResultCollection myResultSet = LocAppOu.FindAll();
 
                 if (myResultSet.Count == 1)
                 {
@@ -287,13 +291,12 @@ namespace AppV_SelfServe.AD
                         }
 
                         DirectorySearcher searcher;
-                        SearchResultCollection coll;
  
                         searcher = new DirectorySearcher(MyDomainDE);
                         searcher.Filter = "(distinguishedName=" + EscapeLdapFilterValue(submemberof.ToString()) + ")";
 
 
-                        coll = searcher.FindAll();
+                        using SearchResultCollection coll = searcher.FindAll();
                         if (coll.Count > 0)
                         {
                             DirectoryEntry nde;
@@ -426,7 +429,7 @@ namespace AppV_SelfServe.AD
                         }
 
                        
-                        if (submemberof.ToUpper().StartsWith("CN=" + MainWindow.M_CurrentMachineName.ToUpper() + ",") && submemberof.ToUpper().Contains("DC=" + CurrentDomainName.ToUpper() + ",") )
+                        if (submemberof.ToUpper().StartsWith("CN=" + MainWindow.M_CurrentMachineName.ToUpper() + ",") && submemberof.ToUpper().EndsWith(",DC=" + CurrentDomainName.ToUpper().Replace(".", ",DC=")) )
                         {
                             if (DebugLevel > 5)
                             {
@@ -437,12 +440,11 @@ namespace AppV_SelfServe.AD
 
 
                         DirectorySearcher searcher;
-                        SearchResultCollection coll;
  
                         searcher = new DirectorySearcher(MyDomainDE);
                         searcher.Filter = "(distinguishedName=" + EscapeLdapFilterValue(submemberof.ToString()) + ")";
 
-                        coll = searcher.FindAll();
+                        using SearchResultCollection coll = searcher.FindAll();
                         if (coll.Count > 0)
                         {
                             DirectoryEntry nde;
@@ -514,23 +516,23 @@ namespace AppV_SelfServe.AD
             {
                 strSidString.Append(ByteArray[0].ToString());
 
-                if ((ByteArray[6] != 0) || (ByteArray[5] != 0))
+                if ((ByteArray[2] != 0) || (ByteArray[3] != 0))
                 {
                     strSidString.Append("-");
 
-                    for (int i = 1; i <= 6; i++)
+                    for (int i = 2; i <= 7; i++)
                     {
                         strSidString.AppendFormat(@"\{0}", ByteArray[i].ToString("X2"));
                     }
                 }
                 else
                 {
-                    Int64 iVal = (ByteArray[1] + (ByteArray[2] << 8) + (ByteArray[3] << 16) + (ByteArray[4] << 24));
+                    Int64 iVal = (ByteArray[7] + (ByteArray[6] << 8) + (ByteArray[5] << 16) + ((Int64)ByteArray[4] << 24));
                     strSidString.Append("-");
                     strSidString.Append(iVal.ToString());
                 }
 
-                int iSubAuthorityCount = Convert.ToInt32(ByteArray[7]);
+                int iSubAuthorityCount = Convert.ToInt32(ByteArray[1]);
                 int iSubAuthorityOffset = 0;
 
                 for (int i = 0; i < iSubAuthorityCount; i++)
