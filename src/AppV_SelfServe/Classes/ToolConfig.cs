@@ -35,6 +35,7 @@ namespace AppV_SelfServe.Classes
                     // this 'if' is to interpret whether to open 32bitLockedSubKey to do the task, or the basic, standard reg location
                     if (System.Environment.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE").Contains("64"))
                     {
+                        o?.Close();
                         o = Registry.LocalMachine.OpenSubKey(sBaseOn64, false);
                     }
                 }
@@ -45,7 +46,7 @@ namespace AppV_SelfServe.Classes
                 {
                     try
                     {
-                        this.R_OU = Convert.ToString(o.GetValue("ApplicationsOU"));
+                        this.R_OU = Convert.ToString(o.GetValue("ApplicationsOU", R_OU));
                     }
                     catch
                     {
@@ -53,7 +54,7 @@ namespace AppV_SelfServe.Classes
                     }
                     try
                     {
-                        this.R_URI = Convert.ToString(o.GetValue("ContentURI"));
+                        this.R_URI = Convert.ToString(o.GetValue("ContentURI", R_URI));
                     }
                     catch
                     {
@@ -61,14 +62,14 @@ namespace AppV_SelfServe.Classes
                     }
                     try
                     {
-                        this.R_EventLogLevel = Convert.ToInt32(o.GetValue("EventLogLevel"));
+                        this.R_EventLogLevel = Convert.ToInt32(o.GetValue("EventLogLevel", R_EventLogLevel));
                     }
                     catch
                     {
                     }
                     try
                     {
-                        if (Convert.ToString(o.GetValue("AutoApply")).ToUpper().Equals("TRUE"))
+                        if (Convert.ToString(o.GetValue("AutoApply", R_AutoApply)).ToUpper().Equals("TRUE"))
                         {
                             R_AutoApply = true;
                         }
@@ -83,16 +84,16 @@ namespace AppV_SelfServe.Classes
                     }
                     try
                     {
-                        UInt32 t = Convert.ToUInt32(o.GetValue("TimerValue"));
+                        UInt32 t = Convert.ToUInt32(o.GetValue("TimerValue", R_TimerValue));
                         R_TimerValue = t;
                     }
                     catch
                     {
-                        R_AutoApply = false;
+                        // not a number: the timer keeps its default
                     }
                     try
                     {
-                        if (Convert.ToString(o.GetValue("UseAD")).ToUpper().Equals("TRUE"))
+                        if (Convert.ToString(o.GetValue("UseAD", R_UseAD)).ToUpper().Equals("TRUE"))
                         {
                             R_UseAD = true;
                         }
@@ -136,6 +137,7 @@ namespace AppV_SelfServe.Classes
                     {
                         R_ShowUnavailable = false;
                     }
+                    o.Close();
                     return;
                 }
                 return;
