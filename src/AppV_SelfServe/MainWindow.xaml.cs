@@ -890,8 +890,9 @@ namespace AppV_SelfServe
                     }
 
                 }
-                catch
+                catch (Exception e)
                 {
+                    DumpToEventlog(1, "RationalizeforConnGroups Error on UNC Group " + u.Filename + ": " + e.Message);
                 }
             }
 
@@ -939,8 +940,9 @@ namespace AppV_SelfServe
 
 
                 }
-                catch
+                catch (Exception e)
                 {
+                    DumpToEventlog(1, "RationalizeforConnGroups Error on Client Group " + c.DisplayName + ": " + e.Message);
                 }
             }
 

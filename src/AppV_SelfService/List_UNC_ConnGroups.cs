@@ -263,6 +263,7 @@ namespace AppV_SelfService
             }
             catch
             {
+                throw;      // malformed XML: the caller logs the file and leaves the group out
             }
         }
     }

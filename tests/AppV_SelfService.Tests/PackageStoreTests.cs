@@ -67,7 +67,7 @@ namespace AppV_SelfService.Tests
         }
 
         [Fact]
-        public void WebStoreConnectionGroup_IsReadWithItsOptionalPackages()
+        public void WebStoreConnectionGroup_IsReadWithItsOptionalPackages_AndATruncatedGroupIsLeftOut()
         {
             string root = StoreFiles.NewFolder();
             File.WriteAllText(Path.Combine(root, "Office.AppG"),
@@ -78,6 +78,11 @@ namespace AppV_SelfService.Tests
                 + "    <Package DisplayName=\"Beta\" PackageId=\"" + BetaId + "\" VersionId=\"*\" />\r\n"
                 + "  </Packages>\r\n"
                 + "</AppConnectionGroup>\r\n");
+            File.WriteAllText(Path.Combine(root, "Broken.AppG"),
+                "<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n"
+                + "<AppConnectionGroup xmlns=\"http://schemas.microsoft.com/appv/2010/virtualapplicationconnectiongroup\" AppConnectionGroupId=\"6a2b7f01-0000-4000-8000-000000000003\" VersionId=\"6a2b7f01-0000-4000-8000-000000000004\" Priority=\"1\" DisplayName=\"Broken\">\r\n"
+                + "  <Packages>\r\n"
+                + "    <Package DisplayName=\"Alpha\" PackageId=\"" + AlphaId + "\"");
 
             ContentServer.ContentServer server = new ContentServer.ContentServer(root, StoreFiles.FreePort());
             server.Start();

@@ -174,7 +174,10 @@ namespace AppV_SelfServe.Classes
                     }
                 }
             }
-            catch { }
+            catch (Exception e)
+            {
+                MainWindow.DumpToEventlog(1, "AppXManifest ERR=" + e.Message);
+            }
         }
 
         //application extensions

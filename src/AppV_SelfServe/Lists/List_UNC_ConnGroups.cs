@@ -237,7 +237,10 @@ namespace AppV_SelfServe.Lists
                     }
                 }
             }
-            catch { }
+            catch
+            {
+                throw;      // malformed XML: the caller logs the file and leaves the group out
+            }
  
         }
 
