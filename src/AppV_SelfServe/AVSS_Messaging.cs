@@ -22,6 +22,10 @@ namespace AppV_SelfServe
         {
             int len = ioStream.ReadByte() * 256;
             len += ioStream.ReadByte();
+            if (len < 0)
+            {
+                throw new EndOfStreamException();   // the pipe closed before a message
+            }
             byte[] inBuffer = new byte[len];
             ioStream.ReadExactly(inBuffer, 0, len);
 

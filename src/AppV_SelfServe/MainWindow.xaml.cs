@@ -2009,7 +2009,7 @@ namespace AppV_SelfServe
         {
             string retStr = "";
 
-            NamedPipeClientStream pipeStream = new NamedPipeClientStream(".", "AVSS", PipeDirection.InOut, PipeOptions.Asynchronous, System.Security.Principal.TokenImpersonationLevel.Impersonation, HandleInheritability.Inheritable);
+            using NamedPipeClientStream pipeStream = new NamedPipeClientStream(".", "AVSS", PipeDirection.InOut, PipeOptions.Asynchronous, System.Security.Principal.TokenImpersonationLevel.Impersonation, HandleInheritability.Inheritable);
             if (pipeStream == null)
             {
                 DumpToEventlog(5, "Pipe is null");

@@ -23,5 +23,11 @@ namespace AppV_SelfService.Tests
             pipe.Position = 0;
             Assert.Equal(request, new AVSS_Messaging(pipe).ReadString());
         }
+
+        [Fact]
+        public void APipeClosedBeforeAMessage_EndsTheRead()
+        {
+            Assert.Throws<EndOfStreamException>(() => new AVSS_Messaging(new MemoryStream()).ReadString());
+        }
     }
 }
