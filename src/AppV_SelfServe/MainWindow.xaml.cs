@@ -126,7 +126,7 @@ namespace AppV_SelfServe
                     using Runspace rspace = RunspaceFactory.CreateRunspace();
                     rspace.Open();
 
-                    Pipeline pipeline = rspace.CreatePipeline();
+                    using Pipeline pipeline = rspace.CreatePipeline();
 
                     Command cmdPs1;
                     if (!enableonly)
@@ -241,7 +241,7 @@ namespace AppV_SelfServe
                     using Runspace rspace = RunspaceFactory.CreateRunspace();
                     rspace.Open();
 
-                    Pipeline pipeline = rspace.CreatePipeline();
+                    using Pipeline pipeline = rspace.CreatePipeline();
                     
 
                     DumpToEventlog(5, "Pipeline created for " + Folder + "\\" + AppVFile);
@@ -1934,7 +1934,7 @@ namespace AppV_SelfServe
                     using Runspace rspace = RunspaceFactory.CreateRunspace();
                     rspace.Open();
 
-                    Pipeline pipeline = rspace.CreatePipeline();
+                    using Pipeline pipeline = rspace.CreatePipeline();
 
                     Command cmdPs1 = new Command("Disable-AppvClientConnectionGroup");
                     cmdPs1.Parameters.Add("GroupId", GroupID);
@@ -2054,7 +2054,7 @@ namespace AppV_SelfServe
                     using Runspace rspace = RunspaceFactory.CreateRunspace();
                     rspace.Open();
 
-                    Pipeline pipeline = rspace.CreatePipeline();
+                    using Pipeline pipeline = rspace.CreatePipeline();
                     DumpToEventlog(5, "Pipeline created for removal of " + PackageId + " " + VersionId);
 
                     Command cmdPs1 = new Command("UnPublish-AppvClientPackage");
@@ -2150,7 +2150,7 @@ namespace AppV_SelfServe
                     using Runspace rspace = RunspaceFactory.CreateRunspace();
                     rspace.Open();
 
-                    Pipeline pipeline = rspace.CreatePipeline();
+                    using Pipeline pipeline = rspace.CreatePipeline();
                     DumpToEventlog(5, "Pipeline created for unpublish of " + PackageId + " " + VersionId);
 
                     Command cmdPs1 = new Command("UnPublish-AppvClientPackage");

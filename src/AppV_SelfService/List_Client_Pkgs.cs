@@ -43,7 +43,7 @@ namespace AppV_SelfService
                 using Runspace space = System.Management.Automation.Runspaces.RunspaceFactory.CreateRunspace();
                 space.Open();
 
-                System.Management.Automation.Runspaces.Pipeline pipeline1 = space.CreatePipeline();
+                using System.Management.Automation.Runspaces.Pipeline pipeline1 = space.CreatePipeline();
 
                 Command cmd = new Command("Get-AppvClientPackage");
                 cmd.Parameters.Add("-All");

@@ -37,7 +37,7 @@ namespace AppV_SelfServe.Lists
                 using Runspace runspace = RunspaceFactory.CreateRunspace();
                 runspace.Open();
                 MainWindow.DumpToEventlog(9,  "Runspace open");
-                Pipeline pipeline = runspace.CreatePipeline();
+                using Pipeline pipeline = runspace.CreatePipeline();
                 MainWindow.DumpToEventlog(9,  "Pipeline created");
 
 

@@ -29,7 +29,7 @@ namespace AppV_SelfServe.Lists
 				using Runspace runspace = RunspaceFactory.CreateRunspace();
 				runspace.Open();
                 MainWindow.DumpToEventlog(9, "Runspace open");
-                Pipeline pipeline = runspace.CreatePipeline();
+                using Pipeline pipeline = runspace.CreatePipeline();
                 MainWindow.DumpToEventlog(9, "Pipeline created");
 				Command command = new System.Management.Automation.Runspaces.Command("Get-AppvClientPackage");
 				command.Parameters.Add("-All");
