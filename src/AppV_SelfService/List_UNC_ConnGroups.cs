@@ -98,7 +98,7 @@ namespace AppV_SelfService
 
                                         using (WebClient client = new WebClient())
                                         {
-                                            Stream strm = client.OpenRead(newurl);
+                                            using Stream strm = client.OpenRead(newurl);
                                             using (MemoryStream outstrm = new MemoryStream())
                                             { 
                                                 strm.CopyTo(outstrm);

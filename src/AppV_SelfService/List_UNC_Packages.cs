@@ -141,7 +141,7 @@ namespace AppV_SelfService
                             {
                                 using (WebClient client = new WebClient())
                                 {
-                                    Stream strm = client.OpenRead(theFile);
+                                    using Stream strm = client.OpenRead(theFile);
 
                                     //  Note:  As of today, doing this by TCP through TLS will NOT work (used to work, not sure when it broke) as the SharpZip.Lib routines
                                     //         NEED to see the stream seek and inflate and an incoming web item does not allow this.  So what we have to do is

@@ -106,7 +106,7 @@ namespace AppV_SelfServe.Lists
 						{
 							using (WebClient webClient = new WebClient())
 							{
-								Stream stream = webClient.OpenRead(appvPath);
+								using Stream stream = webClient.OpenRead(appvPath);
 								using (MemoryStream memoryStream = new MemoryStream())
 								{
 									ICSharpCode.SharpZipLib.Core.StreamUtils.Copy(stream, memoryStream, new byte[4096]);
