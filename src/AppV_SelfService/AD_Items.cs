@@ -60,7 +60,7 @@ namespace AppV_SelfService
                     {
                         AppVSelfService.DumpToEventLog((int)AppVSelfService.LogLevels.fun_with_fentavel, AppVSelfService.PrintSessionId(SessionId) + " object " + i.ToString() + " to be checked."); 
 
-                        DirectoryEntry groupEntry = adu.MyAppObjects[i].GetDirectoryEntry();
+                        using DirectoryEntry groupEntry = adu.MyAppObjects[i].GetDirectoryEntry();
 
                         // this will be the only place we have a direct cross referenec for the GUID
                         // since we don't have much in the way of 4.5, we do this by hand.
@@ -100,7 +100,7 @@ namespace AppV_SelfService
 
                         AppVSelfService.DumpToEventLog((int)AppVSelfService.LogLevels.fun_with_fentavel, AppVSelfService.PrintSessionId(SessionId) + " check against machine");
 
-                        PrincipalContext MachinePrincipalContext = new PrincipalContext(ContextType.Domain, adu.CurrentDomainName);
+                        using PrincipalContext MachinePrincipalContext = new PrincipalContext(ContextType.Domain, adu.CurrentDomainName);
 
                         if (CurrentMachineWindowsIdentity.IsMemberOf(MachinePrincipalContext, IdentityType.Name, theName.ToString()))
                         {
@@ -138,6 +138,8 @@ namespace AppV_SelfService
                         AppVSelfService.DumpToEventLog((int)AppVSelfService.LogLevels.StateDumps, AppVSelfService.PrintSessionId(SessionId) + " AD error: " + e.Message);
                     }
                 }
+                CurrentUserPrincipal?.Dispose();
+                SubscriberPrincipalContext?.Dispose();
             }
         }
     }

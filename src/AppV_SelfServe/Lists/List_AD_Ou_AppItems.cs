@@ -21,16 +21,16 @@ namespace AppV_SelfServe.Lists
 			{
 				MainWindow.DumpToEventlog(7, "BACKGROUNDAD: APPITEMS start");
 				string domainName = CurrentUserWindowsIdentity.Name.Substring(0, CurrentUserWindowsIdentity.Name.IndexOf('\\'));
-				PrincipalContext pContext = new PrincipalContext(ContextType.Domain, domainName);
+				using PrincipalContext pContext = new PrincipalContext(ContextType.Domain, domainName);
 				MainWindow.DumpToEventlog(7, "BACKGROUNDAD: APPITEMS PrincipalContext");
-				UserPrincipal userPrincipal = UserPrincipal.FindByIdentity(pContext, CurrentUserWindowsIdentity.Name);
+				using UserPrincipal userPrincipal = UserPrincipal.FindByIdentity(pContext, CurrentUserWindowsIdentity.Name);
 				MainWindow.DumpToEventlog(7, "BACKGROUNDAD: APPITEMS UserPrincipal");
 				for (int i = 0; i < adu.MyAppObjects.Count; i++)
 				{
 					try
 					{
 						MainWindow.DumpToEventlog(7, "Check1");
-						DirectoryEntry groupEntry = adu.MyAppObjects[i].GetDirectoryEntry();
+						using DirectoryEntry groupEntry = adu.MyAppObjects[i].GetDirectoryEntry();
 						MainWindow.DumpToEventlog(7, "Check2");
 						object groupName = groupEntry.InvokeGet("cn");
 						MainWindow.DumpToEventlog(8, "Checking AD Group " + groupName.ToString());
@@ -51,7 +51,7 @@ namespace AppV_SelfServe.Lists
 								{
 									try
 									{
-										GroupPrincipal groupPrincipal = GroupPrincipal.FindByIdentity(pContext, IdentityType.Sid, CurrentUserWindowsIdentity.Groups[j].ToString());
+										using GroupPrincipal groupPrincipal = GroupPrincipal.FindByIdentity(pContext, IdentityType.Sid, CurrentUserWindowsIdentity.Groups[j].ToString());
 										if (groupPrincipal != null)
 										{
 											if (groupPrincipal.IsMemberOf(pContext, IdentityType.Name, groupName.ToString()))
